@@ -79,7 +79,7 @@ namespace QuaveNia
 
                 // An IP network node must carry data. Other network node tags may be passed with
                 // null data and are encoded with zero length.
-                if (networkNode.HasFlag(PIVConnectionDescriptionTags.IP) && networkNodeData == null)
+                if (networkNode == PIVConnectionDescriptionTags.IP && networkNodeData == null)
                 {
                     throw new PIVAPIException(QuaveNiaResource.NETWORKNODEDATA_ARGUMENT_INVALID, PIVAPIReturnCode.PIV_INVALID_ARGS);
                 }
