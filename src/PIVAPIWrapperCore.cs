@@ -599,7 +599,7 @@ namespace QuaveNia
 
                     if (null == _pivConnectDelegate)
                     {
-                        throw new PIVAPIException(QuaveNiaResource.PIVMIDDLEWAREVERSION_DELEGATE_ISNULL, PIVAPIReturnCode.PIV_FUNCTION_INVALID);
+                        throw new PIVAPIException(QuaveNiaResource.PIVCONNECT_DELEGATE_ISNULL, PIVAPIReturnCode.PIV_FUNCTION_INVALID);
                     }
 
                     // The connect call fills cardHandle through its ref parameter. pCDLength is
@@ -608,7 +608,7 @@ namespace QuaveNia
 
                     if (PIVAPIReturnCode.PIV_OK != retValue)
                     {
-                        throw new PIVAPIException(QuaveNiaResource.PIVMIDDLEWAREVERSION_FAILED, retValue);
+                        throw new PIVAPIException(QuaveNiaResource.PIVCONNECT_FAILED, retValue);
                     }
                 }
                 catch (Exception ex)
