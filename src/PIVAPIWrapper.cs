@@ -233,10 +233,10 @@ namespace QuaveNia
             PIVAPIReturnCode retVal = PIVAPIReturnCode.PIV_OK;
             try
             {
-                // An AID array longer than aidLength is rejected, while a longer aidLength than
-                // the array is passed through unchanged. Null is rejected before reaching the
-                // middleware.
-                if ((pApplicationAID == null || pApplicationAID.Length > aidLength))
+                // An aidLength shorter than the array selects by a partial AID and is passed
+                // through, while a longer aidLength than the array is rejected. Null is rejected
+                // before reaching the middleware.
+                if ((pApplicationAID == null || pApplicationAID.Length < aidLength))
                 {
                     throw new PIVAPIException("PApplicationAID details are invalid", PIVAPIReturnCode.PIV_INVALID_ARGS);
                 }
