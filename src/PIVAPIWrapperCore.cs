@@ -96,10 +96,10 @@ namespace QuaveNia
 
                     // Any failure after the module handle was obtained, such as a missing export,
                     // unloads the library again. The instance then returns to the unloaded state
-                    // instead of holding a partly mapped module. The already-loaded case also
-                    // lands here, because the flag is true then, so a second Init call unloads the
+                    // instead of holding a partly mapped module. The already-loaded case, the only
+                    // CommonException thrown here, also lands here with the flag true; it keeps the
                     // library that was already active.
-                    if (_isLibraryLoaded)
+                    if (_isLibraryLoaded && ex.GetType() != typeof(CommonException))
                     {
                         // This re-enters the lock on _guard on the same thread. Monitor locks are
                         // reentrant, so this does not deadlock.
