@@ -55,9 +55,9 @@ namespace QuaveNia
             uint hCard = 0;
             PIVAPIReturnCode apiReturnCode = PIVAPIReturnCode.PIV_OK;
             ASN1ReturnCode returnCode = ASN1ReturnCode.ASN1_OK;
-            // The first two bytes are the outer tag and the third is its one-byte length, patched
-            // once the inner TLVs are known. With a 5-byte inner buffer the final array is 7F 21
-            // 05 followed by those 5 bytes.
+            // The first two bytes are the outer tag and the third is its length, set once the
+            // inner TLVs are known. With a 5-byte inner buffer the final array is 7F 21 05
+            // followed by those 5 bytes.
             byte[] connectionDescription = new byte[3] { 0x7F, 0x21, 0x00 };
             uint cDLength = 0;
 
@@ -115,7 +115,18 @@ namespace QuaveNia
                     }
                 }
 
-                // outLen must start at the current header length (3) so the inner buffer is
+                // The length holds only the inner content size, not the header: one byte below
+                // 0x80, else DER's long form, 0x81 or 0x82 followed by the size.
+                if (bufLen < 0x80)
+                {
+                    connectionDescription[2] = (byte)bufLen;
+                }
+                else
+                {
+                    connectionDescription = bufLen > 0xFF ? new byte[5] { 0x7F, 0x21, 0x82, (byte)(bufLen >> 8), (byte)bufLen } : new byte[4] { 0x7F, 0x21, 0x81, (byte)bufLen };
+                }
+
+                // outLen must start at the current header length so the inner buffer is
                 // appended after the header bytes and not over them.
                 outLen = connectionDescription.Length;
                 returnCode = ASN1Encoder.AppendTLV(inBuffer, 0, bufLen, ref connectionDescription, ref outLen);
@@ -123,9 +134,6 @@ namespace QuaveNia
                 {
                     throw new ASN1DERException(string.Format(QuaveNiaResource.ASN1ENCODER_APPENDTLV_FAILED, "3"), returnCode);
                 }
-
-                // The length byte holds only the inner content size, not the 3-byte header.
-                connectionDescription[2] = (byte)bufLen;
 
                 // The length sent to the middleware is the whole encoded array, header included.
                 // The middleware may update it through the ref.
