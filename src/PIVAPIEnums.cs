@@ -33,7 +33,7 @@ namespace QuaveNia
 
         /// <summary>
         /// The codes in this single-byte range stand apart from the wrapper's own codes, which
-        /// start at 0x50424001. Gaps in the numbering, such as 0x04, 0x0C and 0x0E, have no member,
+        /// start at 0x50424001. Gaps in the numbering, such as 0x04 and 0x0C, have no member,
         /// so a cast from such a value yields an unnamed enum value.
         /// </summary>
         [StringValue("Card handle is invalid")]
@@ -59,8 +59,7 @@ namespace QuaveNia
         PIV_DATA_OBJECT_NOT_FOUND = 0x0A,
 
         /// <summary>
-        /// The two members after this both use 0x0D. Converting that value back to a name can give
-        /// either one, and a switch cannot have a case for both.
+        /// The two members after this use 0x0D and 0x0E, so each value converts back to its own name.
         /// </summary>
         [StringValue("Security conditions not satisfied")]
         PIV_SECURITY_CONDITIONS_NOT_SATISFIED = 0x0B,
@@ -75,7 +74,7 @@ namespace QuaveNia
         /// For the invalid key reference or algorithm error below macros will formed.
         /// </summary>
         [StringValue("Invalid key or key algorithm combination")]
-        PIV_INVALID_KEY_OR_KEYALG_COMBINATION = 0x0D,
+        PIV_INVALID_KEY_OR_KEYALG_COMBINATION = 0x0E,
 
         /// <summary>
         /// Value 0x0F is shared numerically with no other member in this range. Reordering members
