@@ -9,7 +9,7 @@ namespace QuaveNia
         /// sentinel.
         /// </summary>
         NONE = 0xFF,
-        UKNONN = 0xFF, // Enum containing NONE must comply with uniqueness
+        UNKNOWN = 0xFF, // Enum containing NONE must comply with uniqueness
 
         #endregion
         
