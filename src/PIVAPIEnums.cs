@@ -400,7 +400,7 @@ namespace QuaveNia
         /// 0x04 here belongs to KeyRole and is unrelated to the 0x04 in the key type enum below;
         /// the two enums are separate types.
         /// </summary>
-        REAL_SIGNATUREY_ROLE = 0x04,
+        REAL_SIGNATURE_ROLE = 0x04,
     }
 
     /// <summary>
